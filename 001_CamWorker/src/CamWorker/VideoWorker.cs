@@ -12,6 +12,7 @@ using Microsoft.DirectX.DirectDraw;
 using AForge.Video.DirectShow;
 using AForge.Video.DirectShow.Internals;
 using AForge.Video.VFW;
+using Win32 = AForge.Video.DirectShow.Internals.Win32;
 
 namespace CamWorker
 {
