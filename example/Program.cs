@@ -52,6 +52,7 @@ namespace Example
 
             record.Click += Record_Click;
             Shown += (s, e) => UpdateRect();
+            Activated += (s, e) => UpdateRect();
             Move += (s, e) => UpdateRect();
             panel.Resize += (s, e) => UpdateRect();
             FormClosing += (s, e) => worker.ShutDown();
