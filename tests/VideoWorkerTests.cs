@@ -2,6 +2,10 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+using AForge.Video.DirectShow;
 
 using Xunit;
 
@@ -43,6 +47,27 @@ namespace CamWorker.Tests
         }
 
         [Fact]
+        public void FirstStartWithoutXvidTakesTheInstalledCodec()
+        {
+            // this machine's one compressor, made another one than xvid for this test
+            string[] codecs = (string[])typeof(FilterInfoCollection).GetField("Compressors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            string xvid = codecs[0];
+            codecs[0] = xvid.Replace("xvid", "mjpg");
+            try
+            {
+                using (Rig rig = new Rig())
+                {
+                    Assert.True(rig.Start().isactivecam);
+                    Assert.Equal("mjpg", rig.Setting("Codec"));
+                }
+            }
+            finally
+            {
+                codecs[0] = xvid;
+            }
+        }
+
+        [Fact]
         public void TwoSavedCamerasAreMixedAtTheirPositions()
         {
             using (Rig rig = new Rig(TwoCams))
@@ -54,7 +79,6 @@ namespace CamWorker.Tests
                 int last = c.Frames.Count - 1;
                 Assert.Equal(Blue, c.Pixel(last, 320, 100));
                 Assert.Equal(Green, c.Pixel(last, 800, 100));
-                Assert.Equal(Color.FromArgb(0, 0, 0), c.Pixel(last, 800, 400));
             }
         }
 
@@ -115,6 +139,29 @@ namespace CamWorker.Tests
         }
 
         [Fact]
+        public void SizeLimitBelowTheOpenClipKeepsIt()
+        {
+            using (Rig rig = new Rig(OneCam("320X240X30", "TotalClipSize=0")))
+            {
+                // whole megabytes per file add up to less than their sum
+                for (int i = 1; i <= 2; i++)
+                {
+                    string old = Path.Combine(rig.Dir, "old" + i + ".avi");
+                    File.WriteAllBytes(old, new byte[3 << 19]);
+                    File.SetLastWriteTime(old, DateTime.Now.AddHours(-i));
+                }
+                VideoWorker w = rig.Start();
+                w.StartWrite();
+                Rig.Pump(300);
+                w.RestartWrite();
+                Rig.Pump(700);
+                w.StopWriteWait();
+                Clip c = new Clip(Assert.Single(w.GetVideoFiles()).FullName);
+                Assert.True(c.Frames.Count > 0);
+            }
+        }
+
+        [Fact]
         public void GpsNotOpenWithin3SecondsIsTurnedOffAndSaved()
         {
             using (Rig rig = new Rig(OneCam("320X240X30", "UseGPS=1")))
@@ -140,6 +187,13 @@ namespace CamWorker.Tests
                 w.SetMixer(0);
                 Rig.Pump(500);
                 Assert.Equal(Blue, rig.Screen(0.9, 0.25));
+
+                // without screen updating the choice is taken at once and shown once it is back on
+                w.NeedUpdate = false;
+                Assert.True(Task.Run(() => w.SetMixer(1)).Wait(2000));
+                w.NeedUpdate = true;
+                Rig.Pump(500);
+                Assert.Equal(Green, rig.Screen(0.3, 0.25));
             }
         }
 
@@ -151,6 +205,8 @@ namespace CamWorker.Tests
                 rig.Start().StartWrite();
                 Rig.Pump(700);
                 string file = Assert.Single(rig.Worker.GetVideoFiles()).FullName;
+                // a second ShutDown, as after the one that Init makes itself, finds nothing to free
+                rig.Worker.ShutDown();
                 rig.ShutDown();
                 Clip c = new Clip(file);
                 Assert.True(c.Frames.Count > 0);

@@ -117,6 +117,7 @@ namespace MainProg.Controls
 
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             SetControlsSizes();
         }
         private void SetControlsSizes()
@@ -169,7 +170,7 @@ namespace MainProg.Controls
                 // Step size is a hundredth of the value, rounded toward zero and kept at least 1
                 // in magnitude, so 250 gives 2 and 50 gives 1. It is held fixed while dragging so
                 // the drag rate doesn't change mid-drag.
-                mul = value * 10 / 1000;
+                mul = value / 100;
             }
             if (mul == 0)
             {

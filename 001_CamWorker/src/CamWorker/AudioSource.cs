@@ -35,6 +35,8 @@ namespace CamWorker
         public int framesoffset;
 
         private IntPtr intBuffer;
+        private int size = 100000;
+        private int len;
 
         public FilterState State
         {
@@ -74,9 +76,6 @@ namespace CamWorker
 
         private void InternalFinalize()
         {
-            if (!ready)
-                return;
-
             if (pMediaControl != null)
             {
                 pMediaControl.Stop();
@@ -131,9 +130,16 @@ namespace CamWorker
 
         public unsafe void Buffer(IntPtr p)
         {
-            // p must have room for framesize bytes. Each call moves fc on by one frame's worth.
-            Win32.memcpy((byte*)p, (byte*)intBuffer + fc, framesize);
-            fc += framesize;
+            // p must have room for framesize bytes. Each call moves fc on by one frame's worth,
+            // as far as the delivered block holds; the rest of the frame is silence.
+            lock (this)
+            {
+                int n = Math.Max(0, Math.Min(framesize, len - fc));
+                Win32.memcpy((byte*)p, (byte*)intBuffer + fc, n);
+                for (int i = n; i < framesize; i++)
+                    ((byte*)p)[i] = 0;
+                fc += n;
+            }
         }
 
         public void SetFrameRate(int fr)
@@ -262,6 +268,8 @@ namespace CamWorker
             Marshal.StructureToPtr(wex, amt.formatPtr, false);
 
             hr = videoStreamConfig.SetFormat(amt);
+            // GetFormat allocated the format block; it is freed once the format is set.
+            Marshal.FreeCoTaskMem(amt.formatPtr);
 
             if (hr < 0)
             {
@@ -282,11 +290,17 @@ namespace CamWorker
             // of it.
             hr = pCGraph.RenderStream((DsGuid) PinCategory.Capture, (DsGuid) MediaType.Audio, pFilter, null, pGrabber);
 
+            if (hr < 0)
+            {
+                InternalFinalize();
+                return;
+            }
+
             pMediaControl = (IMediaControl) pGraph;
 
             // Holds one delivered block. At 88200 bytes per second, 100000 bytes is about 1.1
             // seconds of audio.
-            intBuffer = Marshal.AllocHGlobal(100000);
+            intBuffer = Marshal.AllocHGlobal(size);
 
             // Must be set before SetFrameRate, which does nothing while ready is false.
             ready = true;
@@ -314,18 +328,25 @@ namespace CamWorker
         {
             if ((this != null) && (!m_bDisposed))
             {
-                m_bDisposed = true;
                 GC.SuppressFinalize(this);
                 InternalFinalize();
+                m_bDisposed = true;
             }
         }
 
         public unsafe void NewData(IntPtr buffer, int bufferLen)
         {
-            // Each block overwrites intBuffer from its start. Resetting fc makes the next Buffer
-            // call read from the first byte of this block.
-            Win32.memcpy((byte*)intBuffer, (byte*)buffer, bufferLen);
-            fc = 0;
+            // Each block overwrites intBuffer from its start, growing it first when the block is
+            // larger. Resetting fc makes the next Buffer call read from the first byte of this
+            // block.
+            lock (this)
+            {
+                if (bufferLen > size)
+                    intBuffer = Marshal.ReAllocHGlobal(intBuffer, (IntPtr)(size = bufferLen));
+                Win32.memcpy((byte*)intBuffer, (byte*)buffer, bufferLen);
+                len = bufferLen;
+                fc = 0;
+            }
 
             // For example, 44100 * 25 = 1102500, divided by an 8820-byte block gives 125, and
             // halving gives 62 after integer division. A zero bufferLen throws

@@ -552,16 +552,18 @@ namespace CamWorker
 
             
 
+            // A sound buffer holds one frame's sound at the lowest rate, 1 fps, which is one
+            // second: aspeed samples of 2 bytes, since an overload can lower the rate that far.
             for (int i = 0; i < bufqlen; i++)
             {
-                if (useaudio) unusedabuf.Enqueue(Marshal.AllocHGlobal(mfone.framesize));
+                if (useaudio) unusedabuf.Enqueue(Marshal.AllocHGlobal(aspeed * 2));
                 unusedbuf.Enqueue(Marshal.AllocHGlobal(size));
             }
 #endregion
 
 
             buffer = Marshal.AllocHGlobal(mixerrect.Width * 3 * mixerrect.Height);
-            if (useaudio) abuffer = Marshal.AllocHGlobal(mfone.framesize);
+            if (useaudio) abuffer = Marshal.AllocHGlobal(aspeed * 2);
 
             primaryrect = new Rectangle(view.Location, view.Size);
             dur = cfg.ReadConfig(Name, "ClipDuration");
@@ -582,31 +584,28 @@ namespace CamWorker
                 string def = "";
                 string done = "";
                 needcoded = false;
-                if (str != "")
+
+                //поиск помнимого кодека
+
+                foreach (FilterInfo item in videocodecs)
                 {
-
-                    //поиск помнимого кодека
-
-                    foreach (FilterInfo item in videocodecs)
+                    done = GetFourCC(item.MonikerString);
+                    if (done == "")
                     {
-                        done = GetFourCC(item.MonikerString);
-                        if (done == "")
-                        {
-                            continue;
-                        }
-                        if (def == "")
-                        {
-                            def = done;
-                        }
-
-                        if (str == done)
-                        {
-                            needcoded = true;
-                            codec = str;
-                            break;
-                        }
-
+                        continue;
                     }
+                    if (def == "")
+                    {
+                        def = done;
+                    }
+
+                    if (str == done)
+                    {
+                        needcoded = true;
+                        codec = str;
+                        break;
+                    }
+
                 }
 
                 if (!needcoded)
@@ -637,7 +636,7 @@ namespace CamWorker
                         return;
 
                     }
-                    if(codec == "")
+                    if(!needcoded)
                     {
                         codec = def;
                     }
@@ -814,30 +813,30 @@ namespace CamWorker
                             {
                                 if (canuseaudio)
                                 {
-                                    tmpabuf = usedabuf.Dequeue();
+                                    lock (usedbuf) tmpabuf = usedabuf.Dequeue();
                                 }
                                 // With sound, video frames are held back in tempvbuf until more
                                 // than mfone.framesoffset are waiting, which shifts the picture
                                 // against the sound by that many frames.
-                                tempvbuf.Enqueue(usedbuf.Dequeue());
+                                lock (usedbuf) tempvbuf.Enqueue(usedbuf.Dequeue());
 
                                 while (tempvbuf.Count > mfone.framesoffset)
                                 {
                                     temp = tempvbuf.Dequeue();
                                     currentAvi.AddFramePtr(temp, tmpabuf);
-                                    unusedbuf.Enqueue(temp);
+                                    lock (usedbuf) unusedbuf.Enqueue(temp);
                                 }
                                 if (canuseaudio)
                                 {
-                                    unusedabuf.Enqueue(tmpabuf);
+                                    lock (usedbuf) unusedabuf.Enqueue(tmpabuf);
                                 }
                             }
                             else
                             {
                                 tmpabuf = IntPtr.Zero;
-                                temp = usedbuf.Dequeue();
+                                lock (usedbuf) temp = usedbuf.Dequeue();
                                 currentAvi.AddFramePtr(temp, tmpabuf);
-                                unusedbuf.Enqueue(temp);
+                                lock (usedbuf) unusedbuf.Enqueue(temp);
                             }
                             // Fewer than 5 free slots counts as one overload tick; after more than
                             // 100 ticks in a row the clip is closed and recording restarts at the
@@ -903,16 +902,16 @@ namespace CamWorker
                         {
                             temp = tempvbuf.Dequeue();
                             currentAvi.AddFramePtr(temp, tmpabuf);
-                            unusedbuf.Enqueue(temp);
+                            lock (usedbuf) unusedbuf.Enqueue(temp);
                         }
                         while (usedabuf.Count != 0)
                         {
-                            unusedabuf.Enqueue(usedabuf.Dequeue());
+                            lock (usedbuf) unusedabuf.Enqueue(usedabuf.Dequeue());
                         }
                     }
                     while (usedbuf.Count != 0)
                     {
-                        unusedbuf.Enqueue(usedbuf.Dequeue());
+                        lock (usedbuf) unusedbuf.Enqueue(usedbuf.Dequeue());
                     }
 
                     currentAvi.Dispose();
@@ -923,11 +922,14 @@ namespace CamWorker
                     }
 
                     // A rate lowered under load goes back to the one in force when this thread
-                    // started, so the next recording begins at full rate.
+                    // started, with the timer and the sound, so the next recording begins at full
+                    // rate.
                     if (fr != KK)
                     {
                        fr=KK;
-
+                       avitimer.Stop();
+                       avitimer.Start((uint)(1000 / fr), true);
+                       if (useaudio) mfone.SetFrameRate(fr);
                     }
 
                     aviopened = false;
@@ -994,9 +996,9 @@ namespace CamWorker
             if (size < clipmaxsize) return;
 
             // Files are sorted newest first, so deletion starts from the end of the array, the
-            // oldest clip.
+            // oldest clip, and stops before the first, the clip being written.
             int c = files.Length - 1;
-            while (size > clipmaxsize)
+            while (size > clipmaxsize && c > 0)
             { 
                 System.IO.File.Delete(files[c].FullName);
                 size-= files[c].Length >> 20;
@@ -1031,8 +1033,9 @@ namespace CamWorker
             if (mix >= usbcams.Count || mix<-1) return;
             lock1 = true;
             lock2 = true;
-            // Waits until the screen thread confirms it has left its copy loop.
-            while (lock2)
+            // Waits until the screen thread confirms it has left its copy loop; without screen
+            // updating that thread does not run, so there is nothing to wait for.
+            while (lock2 && NeedUpdate)
             {
                 Thread.Sleep(10);
             }
@@ -1210,9 +1213,9 @@ namespace CamWorker
 
                 for (oo = 0; oo < q; oo++)
                 {
-                    // Exactly planew pixels at 3 bytes each are copied per row, so the mixer must
-                    // be at least planew pixels wide.
-                    Win32.memcpy(ptr3, ptr2, 200 * 3);
+                    // planew pixels at 3 bytes each are copied per row, or fewer when the mixer is
+                    // narrower.
+                    Win32.memcpy(ptr3, ptr2, Math.Min(planew, mixerrect.Width) * 3);
                     ptr3 -= rb;
                     ptr2 += cb;
                 }
@@ -1244,15 +1247,20 @@ namespace CamWorker
 
                 //+++++++++++++записать
 
-                if (useaudio && canuseaudio)
+                // The queues are shared with the writer thread, so both take them under a lock
+                // on usedbuf.
+                lock (usedbuf)
                 {
-                    mfone.Buffer(abuffer);
-                    usedabuf.Enqueue(abuffer);
-                    abuffer = unusedabuf.Dequeue();
-                }
+                    if (useaudio && canuseaudio)
+                    {
+                        mfone.Buffer(abuffer);
+                        usedabuf.Enqueue(abuffer);
+                        abuffer = unusedabuf.Dequeue();
+                    }
 
-                usedbuf.Enqueue(buffer);
-                buffer = unusedbuf.Dequeue();
+                    usedbuf.Enqueue(buffer);
+                    buffer = unusedbuf.Dequeue();
+                }
 
             }
         }
@@ -1380,11 +1388,32 @@ namespace CamWorker
                 Marshal.FreeHGlobal(unusedbuf.Dequeue());
             }
 
+            // Freed pointers are cleared, so a second ShutDown, such as after the one Init makes
+            // itself, frees nothing twice.
             Marshal.FreeHGlobal(buffer);
+            buffer = IntPtr.Zero;
 
             while (usedbuf.Count != 0)
             {
                 Marshal.FreeHGlobal(usedbuf.Dequeue());
+            }
+
+            while (tempvbuf.Count != 0)
+            {
+                Marshal.FreeHGlobal(tempvbuf.Dequeue());
+            }
+
+            while (unusedabuf.Count != 0)
+            {
+                Marshal.FreeHGlobal(unusedabuf.Dequeue());
+            }
+
+            Marshal.FreeHGlobal(abuffer);
+            abuffer = IntPtr.Zero;
+
+            while (usedabuf.Count != 0)
+            {
+                Marshal.FreeHGlobal(usedabuf.Dequeue());
             }
 
 
