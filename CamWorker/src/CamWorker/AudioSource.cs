@@ -244,10 +244,10 @@ namespace CamWorker
                 return;
             }
 
-            IAMStreamConfig videoStreamConfig = o as IAMStreamConfig;
+            IAMStreamConfig audioStreamConfig = o as IAMStreamConfig;
             AMMediaType amt = new AMMediaType();
 
-            videoStreamConfig.GetFormat(ref amt);
+            audioStreamConfig.GetFormat(ref amt);
 
             AForge.Video.VFW.Win32.WAVEFORMATEX wex = new AForge.Video.VFW.Win32.WAVEFORMATEX();
 
@@ -267,7 +267,7 @@ namespace CamWorker
             // overwritten.
             Marshal.StructureToPtr(wex, amt.formatPtr, false);
 
-            hr = videoStreamConfig.SetFormat(amt);
+            hr = audioStreamConfig.SetFormat(amt);
             // GetFormat allocated the format block; it is freed once the format is set.
             Marshal.FreeCoTaskMem(amt.formatPtr);
 
@@ -284,7 +284,7 @@ namespace CamWorker
             // 1 selects BufferCB, so SampleCB is not called.
             hr = sampleGrabber.SetCallback(gr , 1);
 
-            Marshal.ReleaseComObject(videoStreamConfig);
+            Marshal.ReleaseComObject(audioStreamConfig);
 
             // Connects the capture pin straight into the grabber, with nothing placed downstream
             // of it.

@@ -117,9 +117,9 @@ namespace CamWorker
 
         string avipath = "";
         public bool NeedUpdate = true;
-        private bool customuutput = false;
+        private bool customoutput = false;
 
-        bool lock1=false, lock2=false;
+        bool switchoutput=false, screenbusy=false;
 
         public bool isactivecam = false;
 
@@ -280,7 +280,7 @@ namespace CamWorker
             string str;
 
             //проверка папки сохранения
-            bool needcoded = false;
+            bool codecfound = false;
             avipath = cfg.ReadConfigStr(Name, "SavePath");
             if (avipath.Length != 0)
             {
@@ -466,14 +466,14 @@ namespace CamWorker
             // mixer is shown.
             if (outp != -1 && outp < usbcams.Count)
             {
-                customuutput = true;
+                customoutput = true;
                 updbuf = usbcams[outp].buf;
                 outrect = usbcams[outp].outrect;
                 outsurf = usbcams[outp].surf;
             }
             else
             {
-                customuutput = false;
+                customoutput = false;
                 outrect = mixerrect;
                 outsurf = mixer;
             }
@@ -582,33 +582,33 @@ namespace CamWorker
 
                 str = cfg.ReadConfigStr(Name, "Codec");
                 string def = "";
-                string done = "";
-                needcoded = false;
+                string fourcc = "";
+                codecfound = false;
 
                 //поиск помнимого кодека
 
                 foreach (FilterInfo item in videocodecs)
                 {
-                    done = GetFourCC(item.MonikerString);
-                    if (done == "")
+                    fourcc = GetFourCC(item.MonikerString);
+                    if (fourcc == "")
                     {
                         continue;
                     }
                     if (def == "")
                     {
-                        def = done;
+                        def = fourcc;
                     }
 
-                    if (str == done)
+                    if (str == fourcc)
                     {
-                        needcoded = true;
+                        codecfound = true;
                         codec = str;
                         break;
                     }
 
                 }
 
-                if (!needcoded)
+                if (!codecfound)
                 {
                     cfg.WriteConfig(Name, "AutoStartWrite", 0);
 
@@ -619,7 +619,7 @@ namespace CamWorker
                     {
                         if (GetFourCC(item.MonikerString) == "xvid")
                         {
-                            needcoded = true;
+                            codecfound = true;
                             codec = "xvid";
                             break;
                         }
@@ -629,14 +629,14 @@ namespace CamWorker
 
                     // Without any codec with a four-character code the worker cannot record and is
                     // shut down.
-                    if (!needcoded && def == "")
+                    if (!codecfound && def == "")
                     {
                         isactivecam = false;
                         ShutDown();
                         return;
 
                     }
-                    if(!needcoded)
+                    if(!codecfound)
                     {
                         codec = def;
                     }
@@ -797,7 +797,7 @@ namespace CamWorker
             IntPtr temp;
             IntPtr tmpabuf = IntPtr.Zero;
 
-            int KK=fr;
+            int startfr=fr;
 
             while (true)
             {
@@ -924,9 +924,9 @@ namespace CamWorker
                     // A rate lowered under load goes back to the one in force when this thread
                     // started, with the timer and the sound, so the next recording begins at full
                     // rate.
-                    if (fr != KK)
+                    if (fr != startfr)
                     {
-                       fr=KK;
+                       fr=startfr;
                        avitimer.Stop();
                        avitimer.Start((uint)(1000 / fr), true);
                        if (useaudio) mfone.SetFrameRate(fr);
@@ -1031,28 +1031,28 @@ namespace CamWorker
             if (!isactivecam) return;
             // -1 selects the combined mixer picture; 0..count-1 selects one camera.
             if (mix >= usbcams.Count || mix<-1) return;
-            lock1 = true;
-            lock2 = true;
+            switchoutput = true;
+            screenbusy = true;
             // Waits until the screen thread confirms it has left its copy loop; without screen
             // updating that thread does not run, so there is nothing to wait for.
-            while (lock2 && NeedUpdate)
+            while (screenbusy && NeedUpdate)
             {
                 Thread.Sleep(10);
             }
             if (mix == -1)
             {
-                customuutput = false;
+                customoutput = false;
                 outrect = mixerrect;
                 outsurf = mixer;
             }
             else
             {
-                customuutput = true;
+                customoutput = true;
                 updbuf = usbcams[mix].buf;
                 outrect = usbcams[mix].outrect;
                 outsurf = usbcams[mix].surf;
             }
-            lock1 = false;
+            switchoutput = false;
         }
 
         /// <summary>
@@ -1070,11 +1070,11 @@ namespace CamWorker
 
             int rb, cb;
 
-            int lly = 0;
+            int refreshcount = 0;
 
-            int lustop=usbcams.Count;
+            int camcount=usbcams.Count;
 
-            string dt="";
+            string gpsline="";
 
             if (useGPS)
             {
@@ -1094,17 +1094,17 @@ namespace CamWorker
                 StartWrite();
             }
 
-            int fcf;
+            int refreshstep;
 
             if (fr > 9)
             {
-                // With fr above 9 the refresh step is fr/4, e.g. 15 fps gives fcf = 3, so the text
-                // is rebuilt every 4th frame.
-                fcf = fr >> 2;
+                // With fr above 9 the refresh step is fr/4, e.g. 15 fps gives refreshstep = 3, so the
+                // text is rebuilt every 4th frame.
+                refreshstep = fr >> 2;
             }
             else
             {
-                fcf = 1;
+                refreshstep = 1;
             }
             while (true)
             {
@@ -1122,7 +1122,7 @@ namespace CamWorker
                     if (!needwrite) continue;
                 }
 
-                for (int i = 0; i < lustop;i++)
+                for (int i = 0; i < camcount;i++)
                 {
                     w = usbcams[i];
                     if (!w.ToMixer) continue;
@@ -1160,21 +1160,21 @@ namespace CamWorker
                 }
 
                 //Монитор--------->>>>>>>>>
-                if (lly == 0)
+                if (refreshcount == 0)
                 {
                     cdt = System.DateTime.Now.ToString();
                     if (useGPS&&gps.active)
                     {
-                        dt = gps.latitude.ToString() + ";" + gps.longitude.ToString();
-                        if (showspeed) dt += ", " + gps.speed.ToString() + " Км/ч";
+                        gpsline = gps.latitude.ToString() + ";" + gps.longitude.ToString();
+                        if (showspeed) gpsline += ", " + gps.speed.ToString() + " Км/ч";
                     }
                     else
                     {
-                        dt = "";
+                        gpsline = "";
                     }
-                    lly = fcf;
+                    refreshcount = refreshstep;
                 }
-                else lly--;
+                else refreshcount--;
 
 
                 string dtd=cdt;
@@ -1194,7 +1194,7 @@ namespace CamWorker
                 if (useGPS)
                 {
                     q = planeh2;
-                    gtxt.DrawString(dt, framefont, backb, 11,16);
+                    gtxt.DrawString(gpsline, framefont, backb, 11,16);
                 }
                 else q = planeh1;
 
@@ -1224,7 +1224,7 @@ namespace CamWorker
 
                 #region передача на отображение
 
-                if (!customuutput)
+                if (!customoutput)
                 {
                     updbuf = buffer;
                 }
@@ -1286,11 +1286,11 @@ namespace CamWorker
                 updevt.Reset();
 
                 if (!NeedUpdate) continue;
-                // SetMixer raises lock1 and then spins until this thread clears lock2, so the
-                // output buffer, rect and surface are swapped only while no copy is running.
-                if (lock1)
+                // SetMixer raises switchoutput and then spins until this thread clears screenbusy, so
+                // the output buffer, rect and surface are swapped only while no copy is running.
+                if (switchoutput)
                 {
-                    lock2 = false;
+                    screenbusy = false;
                     continue;
                 }
 
@@ -1311,11 +1311,11 @@ namespace CamWorker
 
                 // Frames are stored bottom-up, so the source read starts at the last row and walks
                 // upward while the surface is written top-down.
-                byte* vv = (byte*)ptr.ToPointer() + wb*(h-1);
+                byte* srcrow = (byte*)ptr.ToPointer() + wb*(h-1);
 
                 for (int oo = 0; oo < h; oo++)
                 {
-                    ptr3 = vv;
+                    ptr3 = srcrow;
                     for (int i = 0; i < w; i++)
                     {
                         *ptr2 = *ptr3; ptr3++; ptr2++;
@@ -1324,7 +1324,7 @@ namespace CamWorker
                     *((sbyte*)ptr2) = 0; ptr2++;
                     }
                     ptr2 += q;
-                    vv -= wb;
+                    srcrow -= wb;
                 }
                 outsurf.Unlock(outrect);
                 if (NeedUpdate)
