@@ -546,7 +546,7 @@ namespace CamWorker
             {
                 // Queue length is the chosen share of physical memory divided by the frame size,
                 // e.g. 20% of 2 GB with 640x480 frames gives about 466 buffers.
-                physmemory = (uint)((long)physmemory / size * parttoall);
+                physmemory = (uint)(physmemory / size * parttoall);
                 bufqlen = (int)(physmemory);
             }
 
@@ -720,9 +720,7 @@ namespace CamWorker
             string fname = avipath + cdt.Replace(".", "_").Replace(":", "_").Replace("/", "_") + ".avi";
             currentAvi.Open(fname, mixerrect.Width, mixerrect.Height, useaudio && canuseaudio ? aspeed : 0);
             // Clip length in frames is minutes*60*fr, e.g. 10 minutes at 15 fps gives 9000 frames.
-            int dur1 = dur*60;
-
-            frames = dur1 * fr;
+            frames = dur * 60 * fr;
 
             needwrite = true;
 
@@ -971,8 +969,7 @@ namespace CamWorker
         {
             System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(avipath);
             System.IO.FileInfo[] files = d.GetFiles("*.avi");
-            Comparison<System.IO.FileInfo> c = CompareDates;
-            Array.Sort<System.IO.FileInfo>(files, c);
+            Array.Sort(files, CompareDates);
             return files;
         }
 
@@ -1136,7 +1133,7 @@ namespace CamWorker
                     if (wr == mixerrect.Width && hr == mixerrect.Height)
                     {
                         Win32.memcpy((byte*)(void*)buffer, (byte*)ptr.ToPointer(),
-                            (int)(wr * hr * 3));
+                            wr * hr * 3);
                         continue;
                     }
                     
@@ -1321,7 +1318,7 @@ namespace CamWorker
                         *ptr2 = *ptr3; ptr3++; ptr2++;
                         *ptr2 = *ptr3; ptr3++; ptr2++;
                         *ptr2 = *ptr3; ptr3++; ptr2++;
-                    *((sbyte*)ptr2) = 0; ptr2++;
+                    *ptr2 = 0; ptr2++;
                     }
                     ptr2 += q;
                     srcrow -= wb;
